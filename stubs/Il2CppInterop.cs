@@ -5,6 +5,7 @@
 // It has only the members that PlayTimelineOneShot calls, and one for the host.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
 namespace Il2CppInterop.Common.Attributes
@@ -82,7 +83,7 @@ namespace Il2CppInterop.Runtime
     {
         private sealed class NativeClass
         {
-            public readonly ConcurrentDictionary<string, IntPtr> Fields = new ConcurrentDictionary<string, IntPtr>();
+            public readonly Dictionary<string, IntPtr> Fields = new Dictionary<string, IntPtr>();
             public readonly ConcurrentDictionary<int, IntPtr> Methods = new ConcurrentDictionary<int, IntPtr>();
         }
 
@@ -121,9 +122,14 @@ namespace Il2CppInterop.Runtime
         public static IntPtr GetIl2CppField(IntPtr clazz, string fieldName)
         {
             NativeClass nativeClass = Resolve<NativeClass>(clazz);
-            lock (nativeClass)
+            lock (nativeClass.Fields)
             {
-                return nativeClass.Fields.GetOrAdd(fieldName, _ => NewHandle(new NativeField { Offset = (uint)(HeaderSize + nativeClass.Fields.Count * IntPtr.Size) }));
+                if (!nativeClass.Fields.TryGetValue(fieldName, out IntPtr field))
+                {
+                    field = NewHandle(new NativeField { Offset = (uint)(HeaderSize + nativeClass.Fields.Count * IntPtr.Size) });
+                    nativeClass.Fields.Add(fieldName, field);
+                }
+                return field;
             }
         }
 
