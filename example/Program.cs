@@ -15,18 +15,18 @@ namespace CustomTimeline.ArborExtension.Example
         private const int DoneFrame = 3;
         private const int MaxFrames = 6;
 
-        private static IntPtr NativeObject(string namespaze, string className)
+        private static IntPtr NativeObject()
         {
-            return IL2CPP.il2cpp_object_new(IL2CPP.GetIl2CppClass("UnityEngine.CoreModule.dll", namespaze, className));
+            return IL2CPP.il2cpp_object_new(IL2CPP.GetIl2CppClass("UnityEngine.CoreModule.dll", "UnityEngine", "Object"));
         }
 
         private static void PlayHold(StateLink stateLink)
         {
-            var director = new PlayableDirector(NativeObject("UnityEngine.Playables", "PlayableDirector"));
+            var director = new PlayableDirector(NativeObject());
             var hold = new PlayTimelineHold
             {
                 playableDirector = director,
-                playableAsset = new PlayableAsset(NativeObject("UnityEngine.Playables", "PlayableAsset")),
+                playableAsset = new PlayableAsset(NativeObject()),
                 stateLink = stateLink,
             };
             hold.OnStateBegin();
@@ -73,11 +73,11 @@ namespace CustomTimeline.ArborExtension.Example
             }
 
             var oneShot = new PlayTimelineOneShot();
-            var director = new PlayableDirector(NativeObject("UnityEngine.Playables", "PlayableDirector"));
+            var director = new PlayableDirector(NativeObject());
             oneShot.playableDirector = director;
-            oneShot.playableAsset = new PlayableAsset(NativeObject("UnityEngine.Playables", "PlayableAsset"));
-            oneShot.stateLink = new StateLink(NativeObject("Arbor", "StateLink"));
-            oneShot._timelineDynamicBinding = new ITimelineDynamicBinding(NativeObject("CustomTimeline.Domain", "ITimelineDynamicBinding"));
+            oneShot.playableAsset = new PlayableAsset(NativeObject());
+            oneShot.stateLink = new StateLink(NativeObject());
+            oneShot._timelineDynamicBinding = new ITimelineDynamicBinding(NativeObject());
             oneShot.nowPlaying = true;
             Console.WriteLine($"  playableDirector reads 0x{oneShot.playableDirector.Pointer:X}");
             Console.WriteLine($"  playableAsset reads 0x{oneShot.playableAsset.Pointer:X}");
@@ -97,7 +97,7 @@ namespace CustomTimeline.ArborExtension.Example
         public static void Main()
         {
             Console.WriteLine("PlayTimelineHold, playback done at frame " + DoneFrame + ":");
-            PlayHold(new StateLink(NativeObject("Arbor", "StateLink")));
+            PlayHold(new StateLink(NativeObject()));
             Console.WriteLine("PlayTimelineHold with no stateLink:");
             PlayHold(null);
             Console.WriteLine("PlayTimelineOneShot, on the game's native methods:");

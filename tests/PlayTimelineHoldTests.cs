@@ -8,7 +8,7 @@ namespace CustomTimeline.ArborExtension.Tests
 {
     public class PlayTimelineHoldTests
     {
-        private static IntPtr NativeObject()
+        internal static IntPtr NativeObject()
         {
             return IL2CPP.il2cpp_object_new(IL2CPP.GetIl2CppClass("UnityEngine.CoreModule.dll", "UnityEngine", "Object"));
         }

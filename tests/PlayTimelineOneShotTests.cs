@@ -36,11 +36,6 @@ namespace CustomTimeline.ArborExtension.Tests
             });
         }
 
-        private static IntPtr NativeObject()
-        {
-            return IL2CPP.il2cpp_object_new(IL2CPP.GetIl2CppClass("UnityEngine.CoreModule.dll", "UnityEngine", "Object"));
-        }
-
         [Fact]
         public void FieldsAreReadAndWrittenInTheNativeObject()
         {
@@ -49,10 +44,10 @@ namespace CustomTimeline.ArborExtension.Tests
             Assert.Null(oneShot._timelineDynamicBinding);
             Assert.False(oneShot.nowPlaying);
 
-            var director = new PlayableDirector(NativeObject());
-            var asset = new PlayableAsset(NativeObject());
-            var link = new StateLink(NativeObject());
-            var binding = new ITimelineDynamicBinding(NativeObject());
+            var director = new PlayableDirector(PlayTimelineHoldTests.NativeObject());
+            var asset = new PlayableAsset(PlayTimelineHoldTests.NativeObject());
+            var link = new StateLink(PlayTimelineHoldTests.NativeObject());
+            var binding = new ITimelineDynamicBinding(PlayTimelineHoldTests.NativeObject());
             oneShot.playableDirector = director;
             oneShot.playableAsset = asset;
             oneShot.stateLink = link;
@@ -81,7 +76,7 @@ namespace CustomTimeline.ArborExtension.Tests
         public void MethodsRunTheirNativeBodiesOnThisObject()
         {
             var oneShot = new PlayTimelineOneShot();
-            var director = new PlayableDirector(NativeObject());
+            var director = new PlayableDirector(PlayTimelineHoldTests.NativeObject());
             oneShot.OnStateAwake();
             oneShot.OnStateBegin();
             oneShot._OnStateAwake_b__5_0(director);
