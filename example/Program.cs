@@ -12,6 +12,7 @@ namespace CustomTimeline.ArborExtension.Example
     /// </summary>
     public static class Program
     {
+        private const int PlayFrame = 2;
         private const int DoneFrame = 3;
         private const int MaxFrames = 6;
 
@@ -32,13 +33,13 @@ namespace CustomTimeline.ArborExtension.Example
             hold.OnStateBegin();
             for (int frame = 1; frame <= MaxFrames; frame++)
             {
-                if (frame == DoneFrame)
+                if (frame >= PlayFrame)
                 {
-                    director.playableGraph = new PlayableGraph(true);
+                    director.playableGraph = new PlayableGraph(frame >= DoneFrame);
                 }
                 hold.OnStateUpdate();
                 hold.OnStateLateUpdate();
-                string playback = director.playableGraph.IsDone() ? "done" : "playing";
+                string playback = !director.playableGraph.IsValid() ? "not started" : director.playableGraph.IsDone() ? "done" : "playing";
                 if (hold.NextStateLink == null)
                 {
                     Console.WriteLine($"  frame {frame}: playback {playback}, state held");

@@ -37,13 +37,24 @@ namespace UnityEngine.Playables
         public PlayableGraph playableGraph { get; set; }
     }
 
+    /// <summary>
+    /// A graph the host has built, or the default one of a director that has built none, which is
+    /// invalid and, as in the engine, throws when queried.
+    /// </summary>
     public struct PlayableGraph
     {
+        private readonly bool valid;
         private readonly bool done;
 
         public PlayableGraph(bool done)
         {
+            valid = true;
             this.done = done;
+        }
+
+        public bool IsValid()
+        {
+            return valid;
         }
 
         /// <summary>
@@ -51,6 +62,10 @@ namespace UnityEngine.Playables
         /// </summary>
         public bool IsDone()
         {
+            if (!valid)
+            {
+                throw new InvalidOperationException("The PlayableGraph is invalid.");
+            }
             return done;
         }
     }

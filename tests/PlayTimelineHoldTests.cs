@@ -27,6 +27,10 @@ namespace CustomTimeline.ArborExtension.Tests
             hold.OnStateLateUpdate();
             Assert.Null(hold.NextStateLink);
 
+            hold.playableDirector.playableGraph = new PlayableGraph(false);
+            hold.OnStateLateUpdate();
+            Assert.Null(hold.NextStateLink);
+
             hold.playableDirector.playableGraph = new PlayableGraph(true);
             hold.OnStateUpdate();
             hold.OnStateLateUpdate();
